@@ -388,6 +388,7 @@ public class ApplicantsManager : MonoBehaviour
     public void Done()
     {
         List<Organizer67Applicant> applicants = new List<Organizer67Applicant>();
+        error = false;
         foreach (string objName in names)
         {
             String id = objName.Substring(objName.LastIndexOf('-') + 1);
@@ -405,12 +406,11 @@ public class ApplicantsManager : MonoBehaviour
                         // Inner spaces are stripped too, so " 1 2 " parses as 12.
                         num = num.Replace(" ", string.Empty);
                         app.ApplicantNumInLot = Int32.Parse(num);
-                        error = false;
                     }
                     catch (Exception)
                     {
-                        // An unparsable number turns the field red and sets error; the applicant
-                        // is still added to the list.
+                        // An unparsable number turns the field red and sets error, so nothing
+                        // is saved and the screen stays.
                         field.GetComponent<Image>().color = Color.red;
                         error = true;
                     }
@@ -421,6 +421,10 @@ public class ApplicantsManager : MonoBehaviour
                 }
             }
             applicants.Add(app);
+        }
+        if (error)
+        {
+            return;
         }
         building.Applicants = applicants;
         ds.UpdateApplicantsAI(building);

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Docs.Common.NumToTxt;
-using Docs.Data.Model;
-using Docs.Service;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -455,10 +453,9 @@ public class Auction : MonoBehaviour
                     var texts = lastSmall.GetComponentsInChildren<Text>();
                     foreach (var text in texts)
                     {
-                        // AddStep and LoadStep rename the "ApplicantId" text to "Applicant-<id>",
-                        // and buttons are named "<type>-<id>", so the match works only for buttons
-                        // whose ApplicantType text is "Applicant".
-                        if (text.name.StartsWith("Applicant-"))
+                        // AddStep and LoadStep rename the "ApplicantId" text to "<type>-<id>",
+                        // the name of that applicant's button.
+                        if (text.name.Contains("-"))
                         {
                             name = text.name;
                         }
@@ -589,7 +586,7 @@ public class Auction : MonoBehaviour
             {
                 // Renaming the text acts as a tag that CancelStep later uses to find this
                 // applicant's button.
-                text.name = "Applicant-" + applicant.Id;
+                text.name = applicant.ApplicantType + "-" + applicant.Id;
             }
         }
         gen.name = "step-" + auctionStep.StepNum;
@@ -647,7 +644,7 @@ public class Auction : MonoBehaviour
             }
             if (text.name == "ApplicantId")
             {
-                text.name = "Applicant-" + actionTempItem.ApplicantId;
+                text.name = (ApplicantType?)actionTempItem.ApplicantType + "-" + actionTempItem.ApplicantId;
             }
         }
         gen.name = "step-" + actionTempItem.StepNum;
@@ -824,10 +821,10 @@ public class Auction : MonoBehaviour
         var lastStep = auctionSteps.OrderBy(z => z.StepNum).LastOrDefault();
         if (lastStep != null)
         {
-            // The current row takes the number of the step in progress, one past the last recorded
-            // step. With no steps it keeps the default StepNum, so a resume from such a save
-            // restores whatever that default is rather than step 1.
-            auctionTempCurrent.StepNum = lastStep.StepNum + 1;
+            // The current row takes the number of the step in progress, which may already hold
+            // recorded steps. With no steps it keeps the default StepNum, so a resume from such a
+            // save restores whatever that default is rather than step 1.
+            auctionTempCurrent.StepNum = step;
         }
         
         auctionTempCurrent.StepPerc = stepPercFromPrice;

@@ -50,7 +50,7 @@ public class FinalSceneManager : MonoBehaviour {
         AuctionStep lastStep = Auction.auctionSteps.Where(z => z.ApplicantId != null).LastOrDefault();
         if (lastStep != null)
         {
-            var applicant = build.Applicants.Where(z => z.Id == lastStep.ApplicantId).SingleOrDefault();
+            var applicant = build.Applicants.Where(z => z.Id == lastStep.ApplicantId && (int)z.ApplicantType == lastStep.ApplicantType).SingleOrDefault();
             if (org != null && build != null)
             {
                 // The price is shown in digits and also in words through the currency converter.

@@ -134,7 +134,7 @@ public class HistoryAuctionLot : MonoBehaviour {
                 // writes "nobody raised a card" for the same case.
                 if (item.ApplicantId != null)
                 {
-                    Organizer67Applicant app = building.Applicants.Where(z => z.Id == item.ApplicantId).SingleOrDefault();
+                    Organizer67Applicant app = building.Applicants.Where(z => z.Id == item.ApplicantId && (int)z.ApplicantType == item.ApplicantType).SingleOrDefault();
 
                     if(app != null)
                     {
@@ -284,7 +284,7 @@ public class HistoryAuctionLot : MonoBehaviour {
             stringData += "Цена: " + item.Price + " руб\n";
             if (item.ApplicantId != null)
             {
-                Organizer67Applicant app = building.Applicants.Where(z => z.Id == item.ApplicantId).SingleOrDefault();
+                Organizer67Applicant app = building.Applicants.Where(z => z.Id == item.ApplicantId && (int)z.ApplicantType == item.ApplicantType).SingleOrDefault();
 
                 if (app != null)
                 {
@@ -311,15 +311,15 @@ public class HistoryAuctionLot : MonoBehaviour {
         string output = date.ToString().Replace(" ", "_").Replace("/", "_").Replace(":", "_");
 
         //Пишем в файл
-        Directory.CreateDirectory(Application.persistentDataPath + @"\Аукционы\");
-        StreamWriter writer = new StreamWriter(Application.persistentDataPath + @"\Аукционы\" + output + ".txt");
+        Directory.CreateDirectory(Application.persistentDataPath + "/Аукционы/");
+        StreamWriter writer = new StreamWriter(Application.persistentDataPath + "/Аукционы/" + output + ".txt");
         writer.WriteLine(stringData);
         writer.Close();
 
         // Выведем попап что успешно
         GameObject goPop = Instantiate(FilePopup, new Vector3(0, 0, 0), Quaternion.identity);
         Text popupText = goPop.GetComponentInChildren<Text>();
-        popupText.text = "Файл сохранен в папке " + Application.persistentDataPath + @"\Аукционы\" + output + ".txt";
+        popupText.text = "Файл сохранен в папке " + Application.persistentDataPath + "/Аукционы/" + output + ".txt";
         goPop.transform.SetParent(mainCanvas.transform, false);
     }
 
@@ -398,7 +398,7 @@ public class HistoryAuctionLot : MonoBehaviour {
         {
             // Steps with no applicant find no match here, so they are sent as "nobody raised a
             // card".
-            Organizer67Applicant app = building.Applicants.Where(z => z.Id == item.ApplicantId).SingleOrDefault();
+            Organizer67Applicant app = building.Applicants.Where(z => z.Id == item.ApplicantId && (int)z.ApplicantType == item.ApplicantType).SingleOrDefault();
 
             // The leading comma is added from the second element on, so an empty step list gives
             // an empty array.

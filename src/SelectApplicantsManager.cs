@@ -9,7 +9,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using UnityStandardAssets.Utility;
 
 /// <summary>
 /// Screen for one lot's bidders: the operator toggles presence, numbers are recomputed and the
@@ -221,9 +220,8 @@ public class SelectApplicantsManager : MonoBehaviour
 		{
 			toggleBtn.GetComponent<Image>().color = new Color32(157, 33, 33, 255);
 			toggleBtn.GetComponentInChildren<Text>().text = "ОТСУТСТВУЕТ";
-			// Matches by id only, so two bidders of different types with the same id would make
-			// SingleOrDefault throw.
-			var tmp = applicants.Where(z => z.Id == int.Parse(appId)).SingleOrDefault();
+			// Ids are unique only within a type, so the type in the panel name is matched too.
+			var tmp = applicants.Where(z => z.Id == int.Parse(appId) && lotNumname.StartsWith(z.ApplicantType + "-")).SingleOrDefault();
 			// Removing and re-adding moves the bidder to the end of the list, which changes the
 			// order used to build the request later.
 			applicants.Remove(tmp);
@@ -234,7 +232,7 @@ public class SelectApplicantsManager : MonoBehaviour
 		{
 			toggleBtn.GetComponent<Image>().color = new Color32(21, 143, 8, 255);
 			toggleBtn.GetComponentInChildren<Text>().text = "ПРИСУТСТВУЕТ";
-			var tmp = applicants.Where(z => z.Id == int.Parse(appId)).SingleOrDefault();
+			var tmp = applicants.Where(z => z.Id == int.Parse(appId) && lotNumname.StartsWith(z.ApplicantType + "-")).SingleOrDefault();
 			applicants.Remove(tmp);
 			tmp.Attended = true;
 			applicants.Add(tmp);

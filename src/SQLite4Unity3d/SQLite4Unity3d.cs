@@ -1,3 +1,9 @@
+/*
+ * The SQLite layer: a connection opened through sqlite-net with this layer's flags, its exceptions,
+ * and its flag enums. CreateFlags selects implicit keys, indexes and auto-increment,
+ * with AllImplicit combining the first two. SQLiteOpenFlags carries bit values for open mode,
+ * threading, cache and file protection.
+ */
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -7,6 +13,40 @@ using System.Collections;
 
 namespace SQLite4Unity3d
 {
+    /// <summary>
+    /// The library's connection, opened with this layer's flags; storeDateTimeAsTicks false keeps
+    /// dates as text.
+    /// </summary>
+    public class SQLiteConnection : SQLite.SQLiteConnection
+    {
+        public SQLiteConnection(string databasePath, SQLiteOpenFlags openFlags, bool storeDateTimeAsTicks)
+            : base(databasePath, (SQLite.SQLiteOpenFlags)openFlags, storeDateTimeAsTicks)
+        {
+        }
+    }
+
+    [Flags]
+    public enum CreateFlags
+    {
+        None = 0,
+        ImplicitPK = 1,
+        ImplicitIndex = 2,
+        AllImplicit = 3,
+        AutoIncPK = 4
+    }
+
+    [Flags]
+    public enum SQLiteOpenFlags
+    {
+        ReadOnly = 1, ReadWrite = 2, Create = 4,
+        NoMutex = 0x8000, FullMutex = 0x10000,
+        SharedCache = 0x20000, PrivateCache = 0x40000,
+        ProtectionComplete = 0x00100000,
+        ProtectionCompleteUnlessOpen = 0x00200000,
+        ProtectionCompleteUntilFirstUserAuthentication = 0x00300000,
+        ProtectionNone = 0x00400000
+    }
+
     public class SQLiteException : System.Exception
     {
         protected SQLiteException(SQLite3.Result r, string message) : base(message)

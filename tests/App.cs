@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the program as the Player does, each time with a new data folder and the scripts' static
+/// state as at a new start; the engine stand-in is static, so tests run one at a time.
+/// </summary>
+static class App
+{
+    public static string Data;
+
+    public static string Start(string server = null, string scene = "Login", string data = null, params (decimal price, string[] applicants)[] lots)
+    {
+        UserLogin.Token = null;
+        UserLogin.UserName = null;
+        UserLogin.ExpirationDate = default;
+        UserLogin.autorized = false;
+        Settings.StepRate = 1;
+        SelectLot.selectedLot = EnterSelectLot.selectedLot = HistoryAuctionLots.selectedLot = 0;
+        SelectAuctionManager.selectedOrg = null;
+        HistoryAuctions.selectedOrg = null;
+        Data = data ?? Path.Combine(Path.GetTempPath(), "auction-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Data);
+        Application.persistentDataPath = Data;
+        Seed(lots);
+        Player.Start(Data, server ?? ClosedUrl(), scene);
+        return Player.Screen();
+    }
+
+    /// <summary>
+    /// Types the commands as a user does, each one taken, and returns the screen after the last.
+    /// </summary>
+    public static string Do(params string[] commands)
+    {
+        foreach (string command in commands)
+        {
+            Assert.Equal("", Player.Do(command));
+        }
+        return Player.Screen();
+    }
+
+    /// <summary>
+    /// A loopback address where nothing listens.
+    /// </summary>
+    public static string ClosedUrl()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return "http://127.0.0.1:" + port + "/";
+    }
+
+    public static Server Serve(out string url, string version = "0.4")
+    {
+        url = ClosedUrl();
+        string dataFile = Path.Combine(Path.GetTempPath(), "auction-data-" + Guid.NewGuid().ToString("N") + ".json");
+        File.WriteAllText(dataFile, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")).Replace("\"version\": \"0.4\"", "\"version\": \"" + version + "\""));
+        Server server = new Server(dataFile, dataFile + ".outbox");
+        server.Start(url);
+        return server;
+    }
+
+    public static DataService Db => new DataService(MainMenuManager.dbName);
+
+    public static (decimal price, string[] applicants)[] Lots(params (decimal price, string[] applicants)[] lots)
+    {
+        return lots;
+    }
+
+    /// <summary>
+    /// Stores offline lots as the entry screens do: each with its price and applicant names.
+    /// </summary>
+    public static void Seed(params (decimal price, string[] applicants)[] lots)
+    {
+        DataService ds = Db;
+        ds.CreateDB();
+        List<Building> buildings = lots.Select((lot, i) => new Building { BuildingId = i + 1, LotNum = i + 1, Description = "Лот " + (i + 1), Price = lot.price }).ToList();
+        ds.UpdateBuildingsAI(buildings);
+        for (int i = 0; i < lots.Length; i++)
+        {
+            buildings[i].Applicants = lots[i].applicants.Select((name, j) => new Organizer67Applicant { Id = j + 1, ApplicantNumInLot = j + 1, Name = name }).ToList();
+            ds.UpdateApplicantsAI(buildings[i]);
+        }
+    }
+
+    public static AuctionStep Step(int buildingId, int stepNum, decimal price, int? applicantId)
+    {
+        return new AuctionStep { BuildingId = buildingId, StepNum = stepNum, StartPrice = 1000, StepPerc = 1, StepPrice = 10, Price = price, Time = DateTime.Now, ApplicantId = applicantId, ApplicantType = applicantId == null ? null : 0 };
+    }
+}
