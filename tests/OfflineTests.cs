@@ -8,6 +8,19 @@ using Xunit;
 public class OfflineTests
 {
     [Fact]
+    public void StartShowsLoginThenMainMenuAndEscapeQuits()
+    {
+        Assert.Contains("LoginInputField", App.Start());
+        string menu = App.Do("key Escape");
+        Assert.StartsWith("== MainMenu", menu);
+        Assert.Contains("ver. 0.4", menu);
+        Assert.Contains("©2014-" + System.DateTime.Now.Year, menu);
+        Assert.DoesNotContain("Доступна новая версия", menu);
+        App.Do("key Escape");
+        Assert.True(Engine.QuitRequested);
+    }
+
+    [Fact]
     public void SettingsKeepANumberAndTheNextAuctionUsesIt()
     {
         App.Start(scene: "MainMenu");

@@ -6,9 +6,9 @@ using Docs.Common.NumToTxt;
 using UnityEngine;
 using Xunit;
 
-public class DataServiceTests
+public class RulesTests
 {
-    public DataServiceTests()
+    public RulesTests()
     {
         Application.persistentDataPath = Directory.CreateTempSubdirectory("auction-db-").FullName;
     }
