@@ -584,7 +584,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, Delete, UpArrow, DownArrow, RightArrow, LeftArrow
+        None, Tab, Escape
     }
 
     public static class Input
