@@ -479,7 +479,7 @@ namespace UnityEngine
     {
         public Vector2 sizeDelta;
 
-        public Rect rect => new Rect(0, 0, sizeDelta.x, sizeDelta.y);
+        public Rect rect => new Rect(sizeDelta.x, sizeDelta.y);
     }
 
     public class Behaviour : Component
@@ -704,12 +704,10 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float x, y, width, height;
+        public float width, height;
 
-        public Rect(float x, float y, float width, float height)
+        public Rect(float width, float height)
         {
-            this.x = x;
-            this.y = y;
             this.width = width;
             this.height = height;
         }
@@ -755,7 +753,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name;
-        public int buildIndex;
     }
 
     /// <summary>
@@ -776,7 +773,7 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene()
         {
-            return new Scene { name = Engine.ActiveSceneName, buildIndex = Engine.activeScene };
+            return new Scene { name = Engine.ActiveSceneName };
         }
     }
 }
