@@ -53,6 +53,7 @@ public class HistoryAuctionLots : MonoBehaviour {
         else
         {
             organizer = new Organizer67();
+            new DataService(MainMenuManager.dbName).CreateDB();
             organizer.Buildings = new DataService(MainMenuManager.dbName).GetBuildingsAI();
 
             // Удаляем кнопку отмены из кнопок

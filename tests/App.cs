@@ -77,10 +77,15 @@ static class App
     }
 
     /// <summary>
-    /// Stores offline lots as the entry screens do: each with its price and applicant names.
+    /// Stores offline lots as the entry screens do: each with its price and applicant names. Without
+    /// lots the data folder stays as new, with no tables.
     /// </summary>
     public static void Seed(params (decimal price, string[] applicants)[] lots)
     {
+        if (lots.Length == 0)
+        {
+            return;
+        }
         DataService ds = Db;
         ds.CreateDB();
         List<Building> buildings = lots.Select((lot, i) => new Building { BuildingId = i + 1, LotNum = i + 1, Description = "Лот " + (i + 1), Price = lot.price }).ToList();

@@ -208,6 +208,24 @@ public class OfflineTests
     [Fact]
     public void HistoryListsLotsOpensAFinishedOneAndClears()
     {
+        App.Start(scene: "MainMenu");
+        StringWriter errors = new StringWriter();
+        TextWriter console = Console.Error;
+        Console.SetError(errors);
+        try
+        {
+            string empty = App.Do("click History");
+            Assert.Contains("DeleteData: <ОЧИСТИТЬ ИСТОРИЮ>", empty);
+            Assert.Contains("Back: <В ГЛАВНОЕ МЕНЮ>", empty);
+            Assert.DoesNotContain("К ОРГАНИЗАТОРАМ", empty);
+            Assert.StartsWith("== MainMenu", App.Do("click DeleteData", "click Ok", "click Back"));
+        }
+        finally
+        {
+            Console.SetError(console);
+        }
+        Assert.DoesNotContain("Exception", errors.ToString());
+
         App.Start(scene: "MainMenu", lots: App.Lots((1000, new[] { "А", "Б" }), (2000, new[] { "В", "Г" })));
         App.Db.InsertStepsAuction(new List<AuctionStep> { App.Step(1, 1, 1010, 1) });
         string history = App.Do("click History");
