@@ -48,6 +48,27 @@ static class App
     }
 
     /// <summary>
+    /// Types the commands as Do does and returns what the program wrote to standard output and error.
+    /// </summary>
+    public static string Printed(params string[] commands)
+    {
+        StringWriter printed = new StringWriter();
+        TextWriter output = Console.Out, error = Console.Error;
+        Console.SetOut(printed);
+        Console.SetError(printed);
+        try
+        {
+            Do(commands);
+        }
+        finally
+        {
+            Console.SetOut(output);
+            Console.SetError(error);
+        }
+        return printed.ToString();
+    }
+
+    /// <summary>
     /// A loopback address where nothing listens.
     /// </summary>
     public static string ClosedUrl()

@@ -209,22 +209,13 @@ public class OfflineTests
     public void HistoryListsLotsOpensAFinishedOneAndClears()
     {
         App.Start(scene: "MainMenu");
-        StringWriter errors = new StringWriter();
-        TextWriter console = Console.Error;
-        Console.SetError(errors);
-        try
-        {
-            string empty = App.Do("click History");
-            Assert.Contains("DeleteData: <ОЧИСТИТЬ ИСТОРИЮ>", empty);
-            Assert.Contains("Back: <В ГЛАВНОЕ МЕНЮ>", empty);
-            Assert.DoesNotContain("К ОРГАНИЗАТОРАМ", empty);
-            Assert.StartsWith("== MainMenu", App.Do("click DeleteData", "click Ok", "click Back"));
-        }
-        finally
-        {
-            Console.SetError(console);
-        }
-        Assert.DoesNotContain("Exception", errors.ToString());
+        Assert.DoesNotContain("Exception", App.Printed("click History"));
+        string empty = Player.Screen();
+        Assert.Contains("DeleteData: <ОЧИСТИТЬ ИСТОРИЮ>", empty);
+        Assert.Contains("Back: <В ГЛАВНОЕ МЕНЮ>", empty);
+        Assert.DoesNotContain("К ОРГАНИЗАТОРАМ", empty);
+        Assert.DoesNotContain("Exception", App.Printed("click DeleteData", "click Ok", "click Back"));
+        Assert.StartsWith("== MainMenu", Player.Screen());
 
         App.Start(scene: "MainMenu", lots: App.Lots((1000, new[] { "А", "Б" }), (2000, new[] { "В", "Г" })));
         App.Db.InsertStepsAuction(new List<AuctionStep> { App.Step(1, 1, 1010, 1) });
@@ -275,18 +266,7 @@ public class OfflineTests
     public void AboutGoesBackAndShowsTheSite()
     {
         App.Start(scene: "MainMenu");
-        StringWriter output = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(output);
-        try
-        {
-            App.Do("click About", "click Site");
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Contains("OpenURL https://auction-docs.example/", output.ToString());
+        Assert.Contains("OpenURL https://auction-docs.example/", App.Printed("click About", "click Site"));
         Assert.Equal(1, GameObject.Find("Scrollbar").GetComponent<UnityEngine.UI.Scrollbar>().value);
         Assert.StartsWith("== MainMenu", App.Do("click Back"));
     }

@@ -149,6 +149,21 @@ public static class Scenes
         return go;
     }
 
+    /// <summary>
+    /// The applicant panel prefab of EnterApplicants and SelectApplicants: number, name and a toggle.
+    /// </summary>
+    private static GameObject ApplicantPanel(string toggleName)
+    {
+        GameObject panel = Engine.Asset("AddApplicantPanel");
+        panel.tag = "Stretched";
+        Field(panel, "ApplicantNum");
+        Field(panel, "ApplicantDescription");
+        GameObject toggle = Go(toggleName, panel);
+        toggle.AddComponent<Image>();
+        toggle.AddComponent<Toggle>();
+        return panel;
+    }
+
     private static void Login()
     {
         LoginManager m = Script<LoginManager>(out GameObject c);
@@ -225,13 +240,7 @@ public static class Scenes
         m.mainCanvas = c;
         m.H1 = Label(c, "H1", "");
         m.Canvas = List(c, out m.scroll);
-        GameObject panel = Engine.Asset("AddApplicantPanel");
-        panel.tag = "Stretched";
-        Field(panel, "ApplicantNum");
-        Field(panel, "ApplicantDescription");
-        GameObject toggle = Go("Toggle", panel);
-        toggle.AddComponent<Image>();
-        toggle.AddComponent<Toggle>();
+        GameObject panel = ApplicantPanel("Toggle");
         Btn(panel, "DeleteBttn", "X");
         m.AddApplicantPanel = panel;
         m.cancel = Btn(c, "Cancel", "ОТМЕНА", m, "CancelClick").gameObject;
@@ -279,13 +288,7 @@ public static class Scenes
         m.H1 = Label(c, "H1", "");
         m.Canvas = List(c, out m.scroll);
         m.preLoader = Loader();
-        GameObject panel = Engine.Asset("AddApplicantPanel");
-        panel.tag = "Stretched";
-        Field(panel, "ApplicantNum");
-        Field(panel, "ApplicantDescription");
-        GameObject rightHolder = Go("RightHolder", panel);
-        rightHolder.AddComponent<Image>();
-        rightHolder.AddComponent<Toggle>();
+        GameObject panel = ApplicantPanel("RightHolder");
         Btn(panel, "Attended", "ПРИСУТСТВУЕТ");
         Label(Go("AllowedPanel", panel), "AllowedText", "НЕ ДОПУЩЕН");
         m.AddApplicantPanel = panel;
