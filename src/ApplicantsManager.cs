@@ -48,8 +48,8 @@ public class ApplicantsManager : MonoBehaviour
         buildings = ds.GetBuildingsAI();
         building = buildings.Where(z => z.BuildingId == EnterSelectLot.selectedLot).SingleOrDefault();
         // For Ids 3 and 7 aNum becomes 7, and the next new panel is named "Applicant-8"; with no
-        // applicants it starts at 0.
-        aNum = building.Applicants.OrderByDescending(z => z.Id).FirstOrDefault() != null ? building.Applicants.OrderByDescending(z => z.Id).FirstOrDefault().Id : 0;
+        // applicants, or no such lot, it starts at 0.
+        aNum = building != null && building.Applicants.OrderByDescending(z => z.Id).FirstOrDefault() != null ? building.Applicants.OrderByDescending(z => z.Id).FirstOrDefault().Id : 0;
     }
 
     // Use this for initialization
@@ -75,6 +75,7 @@ public class ApplicantsManager : MonoBehaviour
         else
         {
             SceneManager.LoadScene("EnterSelectLot"); //if some unexpected situation
+            return;
         }
 
         appWidth = mainCanvas.GetComponent<RectTransform>().rect.width;

@@ -69,10 +69,10 @@ public class Auction : MonoBehaviour
             organizer = new Organizer67();
             organizer.Buildings = (new DataService(MainMenuManager.dbName)).GetBuildingsAI();
         }
-        if (organizer != null && SelectLot.selectedLot != 0)
+        // A missing lot leaves lot null, and Start skips the setup.
+        if (organizer != null && SelectLot.selectedLot != 0 && organizer.Buildings.Any(z => z.BuildingId == SelectLot.selectedLot))
         {
-            // SingleOrDefault throws if two buildings share the selected id; a missing lot leaves
-            // lot null and Start skips the setup.
+            // SingleOrDefault throws if two buildings share the selected id.
             lot = organizer.Buildings.Where((Building z) => z.BuildingId == SelectLot.selectedLot).SingleOrDefault();
             if (UserLogin.autorized)
             {
@@ -211,7 +211,7 @@ public class Auction : MonoBehaviour
         StartPriceToText.text = RuDateAndMoneyConverter.CurrencyToTxt((double)startPrice, true);
         StepPercToText.text = RuDateAndMoneyConverter.CurrencyToTxt((double)stepFromPrice, true);
         EndPriceToText.text = RuDateAndMoneyConverter.CurrencyToTxt((double)endPrice, true);
-        AuctionistText.text = auctionistText.Replace("%Name%", lot.Description);
+        AuctionistText.text = auctionistText.Replace("%Name%", lot?.Description);
         AuctionistText.text = AuctionistText.text.Replace("%StartPrice%", RuDateAndMoneyConverter.CurrencyToTxtFull((double)startPrice, true));
         AuctionistText.text = AuctionistText.text.Replace("%StepPrice%", RuDateAndMoneyConverter.CurrencyToTxtFull((double)stepFromPrice, true));
         AuctionistText.text = AuctionistText.text.Replace("%EndPrice%", RuDateAndMoneyConverter.CurrencyToTxtFull((double)endPrice, true));
@@ -629,9 +629,9 @@ public class Auction : MonoBehaviour
             if(actionTempItem.ApplicantId.HasValue)
             {
                 ApplicantType applType = (ApplicantType)actionTempItem.ApplicantType;
-                // If the saved applicant is no longer in the applicant list, appl is null and
-                // building the name text throws.
-                var appl = applicants.Where(z => z.Id == actionTempItem.ApplicantId && z.ApplicantType == applType).SingleOrDefault();
+                // The lot's full list is searched, so an applicant who bid and is no longer
+                // admitted or present still has a name.
+                var appl = lot.Applicants.Where(z => z.Id == actionTempItem.ApplicantId && z.ApplicantType == applType).SingleOrDefault();
                 if (text.name == "ApplicantName")
                 {
                     

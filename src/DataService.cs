@@ -825,7 +825,11 @@ public class DataService
             // another lot keeps its row.
             var app = _connection.Table<Applicant>().Where(x => x.BuildingId == item.BuildingId).Where(x => x.ApplicantId == item.ApplicantId).FirstOrDefault();
 
-            _connection.Delete(app);
+            // An applicant not yet stored for this lot has no row to delete and is only inserted.
+            if (app != null)
+            {
+                _connection.Delete(app);
+            }
 
         }
 

@@ -43,21 +43,21 @@ public class FinalSceneManager : MonoBehaviour {
             org.Buildings = new DataService(MainMenuManager.dbName).GetBuildingsAI();
         }
 
-        // Null when no building matches the selected lot; the winner branch then writes no text.
+        // Null when no building matches the selected lot; neither branch then writes any text.
         build = org.Buildings.Where(z => z.BuildingId == SelectLot.selectedLot).SingleOrDefault();
         // Steps without an applicant are skipped; the last step with a bidder holds the winning
         // price.
         AuctionStep lastStep = Auction.auctionSteps.Where(z => z.ApplicantId != null).LastOrDefault();
         if (lastStep != null)
         {
-            var applicant = build.Applicants.Where(z => z.Id == lastStep.ApplicantId && (int)z.ApplicantType == lastStep.ApplicantType).SingleOrDefault();
+            var applicant = build?.Applicants.Where(z => z.Id == lastStep.ApplicantId && (int)z.ApplicantType == lastStep.ApplicantType).SingleOrDefault();
             if (org != null && build != null)
             {
                 // The price is shown in digits and also in words through the currency converter.
                 FinalText.text = "Аукцион по лоту " + build.LotNum.ToString() + " завершен" + "\n" + "Последнее предложение о цене договора:" + "\n" + "Карточка №" + applicant.ApplicantNumInLot + "\n" + "Победитель - " + applicant.Name + "\n" + "Цена договора: " + lastStep.Price + " (" + RuDateAndMoneyConverter.CurrencyToTxt((double)lastStep.Price, true) + ")";
             }
         }
-        else
+        else if (build != null)
         {
             FinalText.text = "Аукцион по лоту №" + build.LotNum + " не состоялся.";
             // Exactly one admitted and attending applicant means a contract with that sole

@@ -65,11 +65,21 @@ public class HistoryAuctionLot : MonoBehaviour {
 
             StartCoroutine(AddPanels(item));
         }
+
+        // With no steps no panel is built to remove the loader, so it goes here.
+        if (building.AuctionSteps.Count() == 0)
+        {
+            GameObject[] gObjs = GameObject.FindGameObjectsWithTag("Loader");
+            foreach (GameObject goObj in gObjs)
+            {
+                Destroy(goObj);
+            }
+        }
     }
 
     /// <summary>
     /// Puts the loading overlay on the main canvas; it is removed later by its "Loader" tag when
-    /// the last step panel is built or when sending finishes.
+    /// the last step panel is built, by Start when there is no step, or when sending finishes.
     /// </summary>
     IEnumerator Loader()
     {
@@ -379,6 +389,15 @@ public class HistoryAuctionLot : MonoBehaviour {
     }
 
     /// <summary>
+    /// Text as a JSON string value: double quotes are removed so they cannot close the string
+    /// early, and backslashes and line breaks are escaped.
+    /// </summary>
+    private static string JsonText(string text)
+    {
+        return text.Replace("\"", string.Empty).Replace("\\", "\\\\").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
+    }
+
+    /// <summary>
     /// Отсылаем данные на почту
     /// </summary>
     /// <param name="email"></param>
@@ -391,9 +410,8 @@ public class HistoryAuctionLot : MonoBehaviour {
 
         int i = 0;
 
-        // The JSON is assembled by hand. Applicant names and the description have their double
-        // quotes removed so they cannot close a string early, but backslashes and the e-mail text
-        // are inserted unchanged.
+        // The JSON is assembled by hand. Applicant names and the description go through JsonText;
+        // the e-mail text is inserted unchanged.
         foreach (Organizer67AuctionStep item in building.AuctionSteps.OrderBy(z => z.StepNum).ToList())
         {
             // Steps with no applicant find no match here, so they are sent as "nobody raised a
@@ -409,13 +427,13 @@ public class HistoryAuctionLot : MonoBehaviour {
                                                       + "\",\"StepPrice\":\"" + item.StepPrice.ToString() 
                                                       + "\",\"Price\":\"" + item.Price.ToString()
                                                       + "\",\"Time\":\"" + item.Time.ToString()
-                                                      + "\",\"ApplicantName\":\"" + (app != null ? "№" + app.ApplicantNumInLot.ToString() + " " + app.Name.ToString().Replace("\"", string.Empty) : "Никто не поднял карточку" ) + "\"}";
+                                                      + "\",\"ApplicantName\":\"" + (app != null ? "№" + app.ApplicantNumInLot.ToString() + " " + JsonText(app.Name.ToString()) : "Никто не поднял карточку" ) + "\"}";
 
             i++;
         }
 
         string JsonArraystring = "{ \"Email\":\"" + email 
-                                 + "\", \"BuildingDescription\":\"Лот №" + building.LotNum + ", " + (building.Description ?? string.Empty).Replace("\"", string.Empty) + "\", \"AnonimusAuctionStepDTO\":[" + stepsJson + "]}";
+                                 + "\", \"BuildingDescription\":\"Лот №" + building.LotNum + ", " + JsonText(building.Description ?? string.Empty) + "\", \"AnonimusAuctionStepDTO\":[" + stepsJson + "]}";
 
         // Adding these keys throws if UserLogin.client() already returned them.
         headers.Add("accept", "text/json");

@@ -33,11 +33,12 @@ public class HistoryAuctionLots : MonoBehaviour {
     // Use this for initialization
     void Start () {
 
-        // LoadScene only takes effect at the end of the frame, so the code below still runs and
-        // uses selectedOrg even when it is null.
+        // LoadScene only takes effect at the end of the frame, so Start returns at once rather
+        // than use a null selectedOrg.
         if (UserLogin.autorized && HistoryAuctions.selectedOrg == null)
         {
             SceneManager.LoadScene("HistoryAuctions");
+            return;
         }
 
         // Если авторизован, заполняем по реальным даным

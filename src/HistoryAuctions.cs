@@ -57,13 +57,13 @@ public class HistoryAuctions : MonoBehaviour
 
         yield return www;
 
-        // On any request error the current scene is loaded again, which runs Start and this
-        // download again.
+        // On any request error the organizers come from the local database, as in Start.
         if (!string.IsNullOrEmpty(www.error))
         {
             print(www.text);
             print(www.error);
-            SceneManager.LoadScene(Application.loadedLevel);
+            organizers = new DataService(MainMenuManager.dbName).GetOrganizers();
+            loaded = true;
         }
 
         else

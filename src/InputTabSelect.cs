@@ -24,11 +24,11 @@ public class InputTabSelect : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.Tab))
         {
             //Записываем адрес компонента Selectable элемента на который нужно переключиться
-            Selectable next = system.currentSelectedGameObject.GetComponent<Selectable>().FindSelectableOnDown();
+            Selectable next = system.currentSelectedGameObject?.GetComponent<Selectable>()?.FindSelectableOnDown();
 
             // FindSelectableOnDown follows the Selectable's navigation, so Tab order is the
-            // downward navigation order. A null result at the last element leaves focus where it
-            // is.
+            // downward navigation order. A null result at the last element, or with nothing
+            // selectable selected, leaves focus where it is.
             if (next != null)
             {
                 /*Для корректной работы Тэба получаем компонет инпут филда и посылаем событие клика мыши для разблокировки панели*/

@@ -310,8 +310,8 @@ public class LotsManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Reads every row back into a Building, marks unparsable number or price fields red, clears
-    /// auction progress that no longer matches, and saves and moves on only if no field was red.
+    /// Reads every row back into a Building and marks unparsable number or price fields red. Only
+    /// if no field was red, it clears auction progress that no longer matches, saves and moves on.
     /// </summary>
     public void GoToApplicants()
     {
@@ -355,10 +355,10 @@ public class LotsManager : MonoBehaviour
                     try
                     {
                         var tPrice = i.text.Trim();
-                        // Comma becomes a point so "1 500,50" parses as 1500.50; the result still
-                        // depends on the current culture's decimal separator.
+                        // Comma becomes a point so "1 500,50" parses as 1500.50 whatever the
+                        // current culture's decimal separator.
                         tPrice = tPrice.Replace(" ", string.Empty).Replace(",", ".");
-                        build.Price = decimal.Parse(tPrice);
+                        build.Price = decimal.Parse(tPrice, System.Globalization.CultureInfo.InvariantCulture);
                         isRedItem.Add(false);
                     }
                     catch
@@ -380,6 +380,12 @@ public class LotsManager : MonoBehaviour
             }
 
             buildings.Add(build);
+        }
+
+        // Nothing is saved while a field is red, so no auction progress is cleared either.
+        if (isRedItem.Count(b => b == true) > 0)
+        {
+            return;
         }
 
         var delAllAuctionTemp = ds.GetAllAuctionTemp();
@@ -437,8 +443,7 @@ public class LotsManager : MonoBehaviour
             }
         }
 
-        // Cleanup above runs even when a field is red; only the save and scene change wait for
-        // valid input.
+        // Only valid input reaches the cleanup above, the save and the scene change.
         if (isRedItem.Count(b =>b == true) == 0)
         {
             ds.UpdateBuildingsAI(buildings);

@@ -84,9 +84,9 @@ public class MainMenuManager : MonoBehaviour
         else
         {
             float checkver = 0;
-            if (Single.TryParse(www.text, out checkver))
+            if (Single.TryParse(www.text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out checkver))
             {
-                float latest = float.Parse(www.text);
+                float latest = float.Parse(www.text, System.Globalization.CultureInfo.InvariantCulture);
                 if (latest > ver)
                 {
                     GameObject myFields = Instantiate(UpdatePopUp, new Vector3(0, 0, 0), Quaternion.identity);

@@ -27,7 +27,11 @@ public class SelectApplicantsManager : MonoBehaviour
 	private Building lot;
 	private List<Organizer67Applicant> applicants;
 	private int aNum;
-	bool needUpdate;
+	/// <summary>
+	/// Static, so changes stored locally by a save whose request failed are still sent after the
+	/// scene reloads; only a successful send clears it.
+	/// </summary>
+	static bool needUpdate;
 	float windowRatio;
 	float appWidth;
 	float appHeight;
@@ -46,7 +50,7 @@ public class SelectApplicantsManager : MonoBehaviour
 		{
 			// A stored number of zero means the bidder was never numbered, so the save must run
 			// even if the operator changes nothing.
-			if (a.ApplicantNumInLot == 0) this.needUpdate = true;
+			if (a.ApplicantNumInLot == 0) needUpdate = true;
 			this.AddApplicants(a);
 		}
 		this.H1.text = "ПРЕТЕНДЕНТЫ НА ЛОТ №" + this.lot.LotNum + ":";
@@ -238,7 +242,7 @@ public class SelectApplicantsManager : MonoBehaviour
 			applicants.Add(tmp);
 		}
 		this.UpdateApplNums();
-		this.needUpdate = true;
+		needUpdate = true;
 	}
 
 	/// <summary>
@@ -369,7 +373,7 @@ public class SelectApplicantsManager : MonoBehaviour
 							applicants.Remove(app);
 							newApp.ApplicantNumInLot = int.Parse(infield.text);
 							applicants.Add(newApp);
-							this.needUpdate = true;
+							needUpdate = true;
 						}
 					}
 					else
@@ -378,7 +382,7 @@ public class SelectApplicantsManager : MonoBehaviour
 						applicants.Remove(app);
 						newApp.ApplicantNumInLot = 0;
 						applicants.Add(newApp);
-						this.needUpdate = true;
+						needUpdate = true;
 					}
 				}
 			}
@@ -442,7 +446,7 @@ public class SelectApplicantsManager : MonoBehaviour
 		}
 		else
 		{
-
+			needUpdate = false;
 			var loaderPanel = GameObject.FindGameObjectsWithTag("Loader");
 			foreach (var lP in loaderPanel)
 			{

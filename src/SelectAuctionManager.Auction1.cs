@@ -78,9 +78,10 @@ public class SelectAuctionManager : MonoBehaviour {
         {
             Debug.Log(www.text);
             print(www.error);
-            // Any request error reloads the current scene, which runs Start again. This repeats
-            // for as long as the server fails.
-            SceneManager.LoadScene(Application.loadedLevel);
+            // On any request error the organisers come from the local database, as in Start.
+            organizers = new DataService(MainMenuManager.dbName).GetOrganizers();
+            loaded = true;
+            finishedLots = new List<Organizer67>();
         }
         else
         {
@@ -203,8 +204,8 @@ public class SelectAuctionManager : MonoBehaviour {
                 if (panel.name == "AuctionInfo")
                 {
                     // Layout in percent of canvas width: the info panel is 73% wide starting at
-                    // 2%, and the button is 24% wide starting at 77%. On a 1000-wide canvas, the
-                    // info spans 20 to 750 and the button spans 770 to 1010.
+                    // 2%, and the button is 24% wide starting at 76%. On a 1000-wide canvas, the
+                    // info spans 20 to 750 and the button spans 760 to 1000.
                     var width = appRes / 100 * 73;
                     panel.sizeDelta = new Vector2(width, panel.rect.height);
                     // The position is converted from a left-edge offset to a centre relative to
@@ -216,7 +217,7 @@ public class SelectAuctionManager : MonoBehaviour {
                 {
                     var width = appRes / 100 * 24;
                     panel.sizeDelta = new Vector2(width, panel.rect.height);
-                    panel.localPosition = new Vector2(appRes / 100 * 77 + (this.canvas.GetComponent<RectTransform>().localPosition.x - appRes / 2 + width / 2), panel.localPosition.y);
+                    panel.localPosition = new Vector2(appRes / 100 * 76 + (this.canvas.GetComponent<RectTransform>().localPosition.x - appRes / 2 + width / 2), panel.localPosition.y);
                 }
             }
         }

@@ -47,6 +47,7 @@ public class SelectLot : MonoBehaviour {
         if (UserLogin.autorized) {
             if (SelectAuctionManager.selectedOrg == null) {
                 SceneManager.LoadScene("SelectAuction");
+                return;
             }
         }
 

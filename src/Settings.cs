@@ -22,7 +22,7 @@ public class Settings : MonoBehaviour {
 
     void Update () {
         if (Input.GetKeyDown(KeyCode.Escape)) {
-            if (decimal.TryParse(stepRate.text, out StepRate)) {
+            if (decimal.TryParse(stepRate.text, out _)) {
                 StepRate = decimal.Parse(stepRate.text);
                 new AuctionSettings().SaveSettings(StepRate);
                 if (Input.GetKeyDown(KeyCode.Escape)) {
@@ -35,7 +35,7 @@ public class Settings : MonoBehaviour {
     }
 
     public void GoToMain () {
-        if (decimal.TryParse(stepRate.text, out StepRate)) {
+        if (decimal.TryParse(stepRate.text, out _)) {
             StepRate = decimal.Parse(stepRate.text);
             new AuctionSettings().SaveSettings(StepRate);
             SceneManager.LoadScene("MainMenu");

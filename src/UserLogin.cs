@@ -73,6 +73,10 @@ public class UserLogin : MonoBehaviour {
                 UserName = null;
                 ExpirationDate = DateTime.Now;
                 new SaveLoadUser().ClearData();
+                GameObject[] loader = GameObject.FindGameObjectsWithTag("Loader");
+                foreach (GameObject i in loader) {
+                    Destroy(i);
+                }
             }
         }
     }

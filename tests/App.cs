@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -66,6 +67,23 @@ static class App
             Console.SetError(error);
         }
         return printed.ToString();
+    }
+
+    /// <summary>
+    /// Runs the action as on a machine set to Russian, where the decimal separator is a comma.
+    /// </summary>
+    public static void InRussian(Action action)
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+        try
+        {
+            action();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     /// <summary>

@@ -45,6 +45,8 @@ public class OfflineTests
         Assert.StartsWith("== EnterSelectLot", App.Do("type LotNum 7", "click GoToApplicants"));
         Assert.Equal((7, "Склад", 1500.50m), App.Db.GetBuildingsAI().Select(b => (b.LotNum, b.Description, b.Price.Value)).Single());
         Assert.Contains("LotPrice: [1500.5]", App.Do("click Back"));
+        App.InRussian(() => App.Do("type LotPrice 1234,56", "click GoToApplicants"));
+        Assert.Equal(1234.56m, App.Db.GetBuildingsAI().Single().Price);
     }
 
     [Fact]
@@ -53,6 +55,8 @@ public class OfflineTests
         App.Start(scene: "EnterLots", lots: App.Lots((1000, new[] { "А", "Б" }), (2000, new[] { "В", "Г" })));
         App.Db.InsertAuctionTemp(new List<AuctionTemp> { new AuctionTemp { BuildingId = 1, StepNum = 1, Price = 1010 } });
         App.Db.InsertAuctionTemp(new List<AuctionTemp> { new AuctionTemp { BuildingId = 2, StepNum = 1, Price = 2020 } });
+        App.Do("type LotPrice цена", "click GoToApplicants");
+        Assert.Single(App.Db.GetAuctionTemp(1));
         App.Do("type LotPrice 1100", "click GoToApplicants");
         Assert.Empty(App.Db.GetAuctionTemp(1));
         Assert.Single(App.Db.GetAuctionTemp(2));
@@ -250,14 +254,14 @@ public class OfflineTests
     public void LotHistoryIsEmailedThroughTheWebService()
     {
         using Server server = App.Serve(out string url);
-        App.Start(url, "MainMenu", lots: App.Lots((1000, new[] { "А", "Б" })));
+        App.Start(url, "MainMenu", lots: App.Lots((1000, new[] { "А", "Б\\В" })));
         App.Db.InsertStepsAuction(new List<AuctionStep> { App.Step(1, 1, 1010, 2) });
         Assert.Contains("Email: (red) [нет]", App.Do("click History", "click Button", "click Email", "type Email нет", "click Ok"));
         Assert.Contains("Данные успешно отправлены на buyer@example.com", App.Do("type Email buyer@example.com", "click Ok"));
         string mail = File.ReadAllText(Directory.GetFiles(server.Outbox).Single());
         Assert.Contains("To: buyer@example.com", mail);
         Assert.Contains("Лот №1, Лот 1", mail);
-        Assert.Contains("№2 Б", mail);
+        Assert.Contains("№2 Б\\В", mail);
         server.Dispose();
         Assert.Contains("Ошибка отправки данных на почту", App.Do("click Ok", "click Email", "type Email buyer@example.com", "click Ok"));
     }
@@ -277,6 +281,7 @@ public class OfflineTests
         App.Start();
         Assert.Contains("PasswordInputField: []  *selected*", App.Do("type LoginInputField user", "key Tab"));
         App.Start(scene: "Settings");
+        Assert.DoesNotContain("Exception", App.Printed("key Tab"));
         Assert.Contains("Back: <НАЗАД>  *selected*", App.Do("type StepRate 2", "key Tab"));
         App.Seed((1000, new[] { "А", "Б" }));
         SelectLot.selectedLot = 1;

@@ -74,7 +74,7 @@ public class OnlineTests : IDisposable
         string menu = App.Start(newerUrl, "MainMenu");
         Assert.Contains("Доступна новая версия программы", menu);
         Assert.DoesNotContain("Доступна новая версия программы", App.Do("click Cancel"));
-        App.Start(newerUrl, "MainMenu");
+        App.InRussian(() => Assert.Contains("Доступна новая версия программы", App.Start(newerUrl, "MainMenu")));
         App.Do("click Ok");
         Assert.True(Engine.QuitRequested);
     }
@@ -91,6 +91,8 @@ public class OnlineTests : IDisposable
         Assert.Contains("ЛОТ №3", lots);
         Assert.DoesNotContain("Киоск", lots);
         Assert.Contains("ПРЕТЕНДЕНТЫ НА ЛОТ №1", App.Do("click Button"));
+        UserLogin.APP_PATH = App.ClosedUrl();
+        Assert.Contains("AuctionInfo: МУП \"Городское имущество\"", App.Do("click Back", "key Escape", "key Escape", "click StartAuction"));
     }
 
     [Fact]
@@ -127,6 +129,12 @@ public class OnlineTests : IDisposable
         Assert.True(sidorov["Attended"].AsBool);
         Assert.False(ServiceLot(101)["Applicants"].Single(a => a["Name"].Value.StartsWith("Иванов"))["Attended"].AsBool);
         Assert.True(App.Db.GetOrganizer(1).Buildings.First().Applicants.Single(a => a.Name.StartsWith("Сидоров")).Attended);
+        App.Do("click Quit", "click OkDelete", "click StartAuction", "click Button", "click Button#2", "click Ok", "type ApplicantNum#2 5");
+        UserLogin.APP_PATH = App.ClosedUrl();
+        Assert.StartsWith("== SelectApplicants", App.Do("click GoToAuction"));
+        UserLogin.APP_PATH = url;
+        Assert.StartsWith("== Auction", App.Do("click GoToAuction"));
+        Assert.Equal(5, ServiceLot(102)["Applicants"].Single(a => a["Name"].Value.StartsWith("Кузнецов"))["ApplicantNumInLot"].AsInt);
     }
 
     [Fact]
@@ -171,5 +179,7 @@ public class OnlineTests : IDisposable
         Assert.Contains("Email: [organizer@example.com]", lot);
         Assert.Contains("Данные успешно отправлены на organizer@example.com", App.Do("click Ok"));
         Assert.Contains("Склад, ул. Мира, 5", File.ReadAllText(Directory.GetFiles(server.Outbox).Single()));
+        UserLogin.APP_PATH = App.ClosedUrl();
+        Assert.Equal(2, App.Do("key Escape", "key Escape", "key Escape", "click History").Split("AuctionInfo:").Length - 1);
     }
 }
