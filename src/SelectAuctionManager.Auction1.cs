@@ -81,7 +81,6 @@ public class SelectAuctionManager : MonoBehaviour {
             // On any request error the organisers come from the local database, as in Start.
             organizers = new DataService(MainMenuManager.dbName).GetOrganizers();
             loaded = true;
-            finishedLots = new List<Organizer67>();
         }
         else
         {
