@@ -73,17 +73,17 @@ public class Auction : MonoBehaviour
         if (organizer != null && SelectLot.selectedLot != 0 && organizer.Buildings.Any(z => z.BuildingId == SelectLot.selectedLot))
         {
             // SingleOrDefault throws if two buildings share the selected id.
-            lot = organizer.Buildings.Where((Building z) => z.BuildingId == SelectLot.selectedLot).SingleOrDefault();
+            lot = organizer.Buildings.Where(z => z.BuildingId == SelectLot.selectedLot).SingleOrDefault();
             if (UserLogin.autorized)
             {
                 // When logged in, only applicants that are both allowed and attended bid.
                 // Otherwise every applicant of the lot takes part.
-                applicants = ((IEnumerable<Organizer67Applicant>)lot.Applicants).Where((Organizer67Applicant z) => z.Allowed == true && z.Attended == true).ToList();
+                applicants = lot.Applicants.Where(z => z.Allowed == true && z.Attended == true).ToList();
 
             }
             else
             {
-                applicants = ((IEnumerable<Organizer67Applicant>)lot.Applicants).ToList();
+                applicants = lot.Applicants.ToList();
             }
             auctionTemp = (new DataService(MainMenuManager.dbName)).GetAuctionTemp(lot.BuildingId);
         }
@@ -223,7 +223,7 @@ public class Auction : MonoBehaviour
 
         appWidth = mainCanvas.GetComponent<RectTransform>().rect.width;
         appHeight = mainCanvas.GetComponent<RectTransform>().rect.height;
-        float windowRatioTemp = (float)appWidth / appHeight;
+        float windowRatioTemp = appWidth / appHeight;
         // History panels are laid out from the canvas width, so they are laid out again whenever
         // the aspect ratio changes.
         if (windowRatio != windowRatioTemp)
@@ -536,10 +536,10 @@ public class Auction : MonoBehaviour
         auctionStep.Time = DateTime.Now;
         // Each record stores the price and step size in force when the card was raised, which lets
         // undo restore them exactly.
-        auctionStep.Price = (decimal)endPrice;
-        auctionStep.StepPerc = (decimal)stepPercFromPrice;
-        auctionStep.StepPrice = (decimal)stepFromPrice;
-        auctionStep.StartPrice = (decimal)startPrice;
+        auctionStep.Price = endPrice;
+        auctionStep.StepPerc = stepPercFromPrice;
+        auctionStep.StepPrice = stepFromPrice;
+        auctionStep.StartPrice = startPrice;
         auctionStep.StepNum = step;
 
         auctionSteps.Add(auctionStep);

@@ -216,7 +216,7 @@ public class HistoryAuctions : MonoBehaviour
     void Start()
     {
 		// Загрузчик
-		GameObject loaderControl = Instantiate(loader, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+		GameObject loaderControl = Instantiate(loader, new Vector3(0, 0, 0), Quaternion.identity);
 		loaderControl.transform.SetParent(mainCanvas.transform, false);
 		// Если есть действующий токен авторизации, запрашиваем данные с сервера
 		if(!String.IsNullOrEmpty(UserLogin.Token) && UserLogin.ExpirationDate > DateTime.Now.AddDays(1))
@@ -259,7 +259,7 @@ public class HistoryAuctions : MonoBehaviour
                     // The random suffix gives each row a unique object name.
                     Guid guid = System.Guid.NewGuid();
 
-                    GameObject auctionSel = Instantiate(auctionSelect, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+                    GameObject auctionSel = Instantiate(auctionSelect, new Vector3(0, 0, 0), Quaternion.identity);
                     auctionSel.name = "SelAuction-" + guid;
                     auctionSel.transform.SetParent(canvas.transform, false);
 

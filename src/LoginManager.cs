@@ -51,7 +51,7 @@ public class LoginManager : MonoBehaviour
         _username = _username.Trim();
 
 		// Грузим прелоадер
-		GameObject loaderControl = Instantiate(preLoader, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+		GameObject loaderControl = Instantiate(preLoader, new Vector3(0, 0, 0), Quaternion.identity);
 		loaderControl.transform.SetParent(canvas.transform, false);
 
         StartCoroutine(Login(_username, _password));

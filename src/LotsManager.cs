@@ -217,7 +217,7 @@ public class LotsManager : MonoBehaviour
     public void AddFields(Building build = null)
     {
         GameObject myFields;
-        myFields = (GameObject)Instantiate(AddLotPanel, new Vector3(0, 0, 0), Quaternion.identity);
+        myFields = Instantiate(AddLotPanel, new Vector3(0, 0, 0), Quaternion.identity);
         myFields.transform.SetParent(Canvas.transform, false);
 
         //stretch things
@@ -305,7 +305,7 @@ public class LotsManager : MonoBehaviour
     public void ClearData()
     {
         GameObject myFields;
-        myFields = (GameObject)Instantiate(popUp, new Vector3(0, 0, 0), Quaternion.identity);
+        myFields = Instantiate(popUp, new Vector3(0, 0, 0), Quaternion.identity);
         myFields.transform.SetParent(mainCanvas.transform, false);
     }
 

@@ -27,7 +27,7 @@ public class MainMenuManager : MonoBehaviour
     {
         CopyRight.text = "©2014-" + DateTime.Now.Year + " ООО \"Пример Софт\"";
         GameObject myFields;
-        myFields = (GameObject)Instantiate(preLoader, new Vector3(0, 0, 0), Quaternion.identity);
+        myFields = Instantiate(preLoader, new Vector3(0, 0, 0), Quaternion.identity);
         myFields.transform.SetParent(canvas.transform, false);
 
         new SaveLoadUser().Load();

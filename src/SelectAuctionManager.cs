@@ -37,7 +37,7 @@ public class SelectAuctionManager : MonoBehaviour {
 	float appHeight;
     void Start() // Use this for initialization
     {
-        GameObject clone = (GameObject)Instantiate(loader, new Vector3(0, 0, 0), Quaternion.identity);
+        GameObject clone = Instantiate(loader, new Vector3(0, 0, 0), Quaternion.identity);
         clone.transform.SetParent(this.mainCanvas.transform, false);
 
         // The server is used only when the token is set and expires more than a day from now;
@@ -350,7 +350,7 @@ public class SelectAuctionManager : MonoBehaviour {
             foreach (Organizer67 org in organizers)
             {
                 Guid resultGUID = Guid.NewGuid();
-                GameObject item = (GameObject)Instantiate(auctionSelect, new Vector3(0, 0, 0), Quaternion.identity);
+                GameObject item = Instantiate(auctionSelect, new Vector3(0, 0, 0), Quaternion.identity);
                 // A GUID suffix gives each list item a unique object name.
                 item.name = "SelAuction-" + resultGUID.ToString();
                 item.transform.SetParent(this.canvas.transform, false);
@@ -458,7 +458,7 @@ public class SelectAuctionManager : MonoBehaviour {
         }
         // The new loader is not parented to the canvas, unlike the one in Start. Update still
         // finds it by tag.
-        GameObject clone = (GameObject)Instantiate(loader, new Vector3(0, 0, 0), Quaternion.identity);
+        GameObject clone = Instantiate(loader, new Vector3(0, 0, 0), Quaternion.identity);
         finished = false;
         loaded = false;
         StartCoroutine(GetAuctions());

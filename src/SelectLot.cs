@@ -231,7 +231,7 @@ public class SelectLot : MonoBehaviour {
         // gives 0.5625, which triggers one pass.
         appWidth = mainCanvas.GetComponent<RectTransform>().rect.width;
         appHeight = mainCanvas.GetComponent<RectTransform>().rect.height;
-        float currentRatio = (float)appWidth / (float)appHeight;
+        float currentRatio = appWidth / appHeight;
         if (windowRatio != currentRatio) {
             GameObject[] items = GameObject.FindGameObjectsWithTag("Stretched");
             stretchItems(items);
