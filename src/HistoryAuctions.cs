@@ -150,17 +150,17 @@ public class HistoryAuctions : MonoBehaviour
                             if (STATS_DATA[Or_iter]["Lots"][La_iter]["AuctionSteps"][As_iter]["ApplicantId"].Value != "null")
                             {
                                 step.ApplicantId = STATS_DATA[Or_iter]["Lots"][La_iter]["AuctionSteps"][As_iter]["ApplicantId"].AsInt;
-                                step.ApplicantType = 0;
+                                step.ApplicantType = (int)ApplicantType.Applicant;
                             }
                             if (STATS_DATA[Or_iter]["Lots"][La_iter]["AuctionSteps"][As_iter]["ApplicantIndividId"].Value != "null")
                             {
                                 step.ApplicantId = STATS_DATA[Or_iter]["Lots"][La_iter]["AuctionSteps"][As_iter]["ApplicantIndividId"].AsInt;
-                                step.ApplicantType = 1;
+                                step.ApplicantType = (int)ApplicantType.ApplicantIndivid;
                             }
                             if (STATS_DATA[Or_iter]["Lots"][La_iter]["AuctionSteps"][As_iter]["ApplicantIndividFirmId"].Value != "null")
                             {
                                 step.ApplicantId = STATS_DATA[Or_iter]["Lots"][La_iter]["AuctionSteps"][As_iter]["ApplicantIndividFirmId"].AsInt;
-                                step.ApplicantType = 2;
+                                step.ApplicantType = (int)ApplicantType.ApplicantIndividFirm;
                             }
 
                             step.Price = (decimal)STATS_DATA[Or_iter]["Lots"][La_iter]["AuctionSteps"][As_iter]["Price"].AsDouble;

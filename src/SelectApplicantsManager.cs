@@ -260,15 +260,15 @@ public class SelectApplicantsManager : MonoBehaviour
 		var alles = new Dictionary<Transform, int>();
 		foreach (var pP in aP)
 		{
-			alles.Add(pP, 0);
+			alles.Add(pP, (int)ApplicantType.Applicant);
 		}
 		foreach (var appI in aI)
 		{
-			alles.Add(appI, 1);
+			alles.Add(appI, (int)ApplicantType.ApplicantIndivid);
 		}
 		foreach (var appIF in aIF)
 		{
-			alles.Add(appIF, 2);
+			alles.Add(appIF, (int)ApplicantType.ApplicantIndividFirm);
 		}
 		var cnt = 0;
 		foreach (var ie in alles)
@@ -337,15 +337,15 @@ public class SelectApplicantsManager : MonoBehaviour
 		var alles = new Dictionary<Transform, int>();
 		foreach (var pP in aP)
 		{
-			alles.Add(pP, 0);
+			alles.Add(pP, (int)ApplicantType.Applicant);
 		}
 		foreach (var appI in aI)
 		{
-			alles.Add(appI, 1);
+			alles.Add(appI, (int)ApplicantType.ApplicantIndivid);
 		}
 		foreach (var appIF in aIF)
 		{
-			alles.Add(appIF, 2);
+			alles.Add(appIF, (int)ApplicantType.ApplicantIndividFirm);
 		}
 		var cnt = 0;
 		foreach (var ie in alles)

@@ -151,17 +151,17 @@ public class SelectAuctionManager : MonoBehaviour {
                             if (e[iter]["Lots"][iter2]["AuctionSteps"][iter4]["ApplicantId"].Value != "null")
                             {
                                 tempAuction.ApplicantId = e[iter]["Lots"][iter2]["AuctionSteps"][iter4]["ApplicantId"].AsInt;
-                                tempAuction.ApplicantType = 0;
+                                tempAuction.ApplicantType = (int)ApplicantType.Applicant;
                             }
                             if (e[iter]["Lots"][iter2]["AuctionSteps"][iter4]["ApplicantIndividId"].Value != "null")
                             {
                                 tempAuction.ApplicantId = e[iter]["Lots"][iter2]["AuctionSteps"][iter4]["ApplicantIndividId"].AsInt;
-                                tempAuction.ApplicantType = 1;
+                                tempAuction.ApplicantType = (int)ApplicantType.ApplicantIndivid;
                             }
                             if (e[iter]["Lots"][iter2]["AuctionSteps"][iter4]["ApplicantIndividFirmId"].Value != "null")
                             {
                                 tempAuction.ApplicantId = e[iter]["Lots"][iter2]["AuctionSteps"][iter4]["ApplicantIndividFirmId"].AsInt;
-                                tempAuction.ApplicantType = 2;
+                                tempAuction.ApplicantType = (int)ApplicantType.ApplicantIndividFirm;
                             }
                             tempAuction.Price = (decimal)e[iter]["Lots"][iter2]["AuctionSteps"][iter4]["Price"].AsDouble;
                             tempAuction.StartPrice = (decimal)e[iter]["Lots"][iter2]["AuctionSteps"][iter4]["StartPrice"].AsDouble;
@@ -287,13 +287,13 @@ public class SelectAuctionManager : MonoBehaviour {
             switch (applicant.ApplicantType)
             {
                 case ApplicantType.Applicant:
-                    type = 0;                    
+                    type = (int)ApplicantType.Applicant;                    
                     break;
                 case ApplicantType.ApplicantIndivid:
-                    type = 1;
+                    type = (int)ApplicantType.ApplicantIndivid;
                     break;
                 case ApplicantType.ApplicantIndividFirm:
-                    type = 2;
+                    type = (int)ApplicantType.ApplicantIndividFirm;
                     break;
             }
 
