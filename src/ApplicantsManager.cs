@@ -25,12 +25,12 @@ public class ApplicantsManager : MonoBehaviour
     public GameObject mainCanvas;
     public Button saveButton;
     public GameObject popUpAlert;
-    /// <summary>
-    /// Names of live applicant panels, kept in creation order; Done only saves panels listed here.
-    /// </summary>
     private DataService ds;
     private List<Building> buildings;
     private Building building;
+    /// <summary>
+    /// Names of live applicant panels, kept in creation order; Done only saves panels listed here.
+    /// </summary>
     private List<String> names;
     private bool error;
     /// <summary>
@@ -334,18 +334,18 @@ public class ApplicantsManager : MonoBehaviour
     }
 
     #region dynamic items deletion
-    private void AddListener(Button b, string lotNumname)
+    private void AddListener(Button b, string panelName)
     {
         // The lambda captures this panel's name, so each delete button removes only its own panel.
-        b.onClick.AddListener(() => DeleteMeClick(lotNumname));
+        b.onClick.AddListener(() => DeleteMeClick(panelName));
     }
 
-    private void DeleteMeClick(string lotNumname)
+    private void DeleteMeClick(string panelName)
     {
         // The panel's name must be unique, or GameObject.Find may destroy another panel.
-        Destroy(GameObject.Find(lotNumname));
+        Destroy(GameObject.Find(panelName));
         // Removing the name as well keeps Done from looking up a destroyed panel.
-        names.Remove(lotNumname);
+        names.Remove(panelName);
     }
     #endregion dynamic deletion
 

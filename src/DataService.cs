@@ -103,9 +103,9 @@ public class DataService
     /// </summary>
     public void UpdateUserTutorial(UserTutorial data)
     {
-        var user = _connection.Table<UserTutorial>();
+        var tutorials = _connection.Table<UserTutorial>();
 
-        if (user != null && user.Count() > 0)
+        if (tutorials != null && tutorials.Count() > 0)
         {
             _connection.DeleteAll<UserTutorial>();
             _connection.Insert(data);
@@ -121,9 +121,9 @@ public class DataService
     /// </summary>
     public void UpdateUserAuctionSettings(UserSettings data)
     {
-        var user = _connection.Table<UserSettings>();
+        var settings = _connection.Table<UserSettings>();
 
-        if (user != null && user.Count() > 0)
+        if (settings != null && settings.Count() > 0)
         {
             _connection.DeleteAll<UserSettings>();
             _connection.Insert(data);
@@ -170,19 +170,19 @@ public class DataService
 
     public UserTutorial GetUserDataTutorial()
     {
-        UserTutorial userData = new UserTutorial();
+        UserTutorial tutorial = new UserTutorial();
         // When nothing is stored, the caller gets Tutorial set to true rather than the type's
         // default value.
-        userData.Tutorial = true;
-        var user = _connection.Table<UserTutorial>();
-        if (user != null && user.Count() > 0)
+        tutorial.Tutorial = true;
+        var tutorials = _connection.Table<UserTutorial>();
+        if (tutorials != null && tutorials.Count() > 0)
         {
-            userData = user.LastOrDefault();
+            tutorial = tutorials.LastOrDefault();
         }
 
 
 
-        return userData;
+        return tutorial;
     }
 
     /// <summary>
@@ -191,15 +191,15 @@ public class DataService
     /// </summary>
     public UserSettings GetUserAuctionSettings()
     {
-        UserSettings userData = new UserSettings();
+        UserSettings settings = new UserSettings();
 
-        var user = _connection.Table<UserSettings>();
-        if (user != null && user.Count() > 0)
+        var rows = _connection.Table<UserSettings>();
+        if (rows != null && rows.Count() > 0)
         {
-            userData = user.LastOrDefault();
+            settings = rows.LastOrDefault();
         }
 
-        return userData;
+        return settings;
     }
 
     /// <summary>
@@ -892,9 +892,9 @@ public class DataService
     /// </summary>
     public bool IsAuctionTempExist(int buildingId)
     {
-        var button = _connection.Query<AuctionTemp>("select * from AuctionTemp where BuildingId = ?", buildingId);
+        var auctionTemps = _connection.Query<AuctionTemp>("select * from AuctionTemp where BuildingId = ?", buildingId);
 
-        if (button != null && button.Count() > 0)
+        if (auctionTemps != null && auctionTemps.Count() > 0)
         {
             return true;
         }

@@ -116,9 +116,9 @@ public class LotsManager : MonoBehaviour
     /// </summary>
     void collapseDeleteBttn()
     {
-        var ccc = deleteData.GetComponentsInChildren<RectTransform>();
+        var rectTransforms = deleteData.GetComponentsInChildren<RectTransform>();
 
-        foreach (var c in ccc)
+        foreach (var c in rectTransforms)
         {
             if (c.name == "Text")
             {
@@ -136,9 +136,9 @@ public class LotsManager : MonoBehaviour
 
     void extendDeleteBttn()
     {
-        var ccc = deleteData.GetComponentsInChildren<RectTransform>();
+        var rectTransforms = deleteData.GetComponentsInChildren<RectTransform>();
 
-        foreach (var c in ccc)
+        foreach (var c in rectTransforms)
         {
             if (c.name == "Text")
             {
@@ -168,47 +168,46 @@ public class LotsManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Lays out each row's fields as percentages of the canvas width (the local is named
-    /// canvasHeight but holds width). With width 1000: LotNum 70 wide from 15, description 635 wide
-    /// from 90, price 210 wide from 730, delete button at 950.
+    /// Lays out each row's fields as percentages of the canvas width. With width 1000: LotNum 70
+    /// wide from 15, description 635 wide from 90, price 210 wide from 730, delete button at 950.
     /// </summary>
     void stretchItems(GameObject[] items)
     {
         foreach (var item in items)
         {
-            var ccc = item.GetComponentsInChildren<RectTransform>();
+            var rectTransforms = item.GetComponentsInChildren<RectTransform>();
 
-            var canvasHeight = Canvas.GetComponent<RectTransform>().rect.width;
+            var canvasWidth = Canvas.GetComponent<RectTransform>().rect.width;
 
-            foreach (var c in ccc)
+            foreach (var c in rectTransforms)
             {
                 if (c.name == "LotNum")
                 {
-                    var w = (canvasHeight) / 100 * 7;
+                    var w = (canvasWidth) / 100 * 7;
                     c.sizeDelta = new Vector2(w, c.rect.height);
                     // Positions are centres: the left edge offset plus half the field width,
                     // measured from the canvas's left edge.
-                    c.localPosition = new Vector2(canvasHeight / 100 * 1.5f + (Canvas.GetComponent<RectTransform>().localPosition.x - canvasHeight / 2) + w / 2, c.localPosition.y);
+                    c.localPosition = new Vector2(canvasWidth / 100 * 1.5f + (Canvas.GetComponent<RectTransform>().localPosition.x - canvasWidth / 2) + w / 2, c.localPosition.y);
                 }
 
                 if (c.name == "LotDescription")
                 {
-                    var w = (canvasHeight) / 100 * 63.5f;
+                    var w = (canvasWidth) / 100 * 63.5f;
                     c.sizeDelta = new Vector2(w, c.rect.height);
-                    c.localPosition = new Vector2((canvasHeight) / 100 * 9 + (Canvas.GetComponent<RectTransform>().localPosition.x - canvasHeight / 2 + w / 2), c.localPosition.y);
+                    c.localPosition = new Vector2((canvasWidth) / 100 * 9 + (Canvas.GetComponent<RectTransform>().localPosition.x - canvasWidth / 2 + w / 2), c.localPosition.y);
                 }
 
                 if (c.name == "LotPrice")
                 {
-                    var w = (canvasHeight) / 100 * 21;
+                    var w = (canvasWidth) / 100 * 21;
                     c.sizeDelta = new Vector2(w, c.rect.height);
-                    c.localPosition = new Vector2(canvasHeight / 100 * 73 + (Canvas.GetComponent<RectTransform>().localPosition.x - canvasHeight / 2 + w / 2), c.localPosition.y);
+                    c.localPosition = new Vector2(canvasWidth / 100 * 73 + (Canvas.GetComponent<RectTransform>().localPosition.x - canvasWidth / 2 + w / 2), c.localPosition.y);
                 }
 
                 if (c.name == "DeleteBttn")
                 {
                     var w = c.rect.width;
-                    c.localPosition = new Vector2(canvasHeight / 100 * 95 + (Canvas.GetComponent<RectTransform>().localPosition.x - canvasHeight / 2 + w / 2), c.localPosition.y);
+                    c.localPosition = new Vector2(canvasWidth / 100 * 95 + (Canvas.GetComponent<RectTransform>().localPosition.x - canvasWidth / 2 + w / 2), c.localPosition.y);
                 }
             }
         }
@@ -250,12 +249,12 @@ public class LotsManager : MonoBehaviour
                 }
                 else
                 {
-                    GameObject[] goBalls;
-                    goBalls = GameObject.FindGameObjectsWithTag("Stretched");
+                    GameObject[] rows;
+                    rows = GameObject.FindGameObjectsWithTag("Stretched");
                     // The default lot number is the count of Stretched rows, which already
                     // includes this new one, so the third row gets 3; after deletions it can
                     // repeat an existing number.
-                    i.text = goBalls.Count().ToString();
+                    i.text = rows.Count().ToString();
                 }
             }
             else if (i.name == "LotDescription")
@@ -304,9 +303,9 @@ public class LotsManager : MonoBehaviour
 
     public void ClearData()
     {
-        GameObject myFields;
-        myFields = Instantiate(popUp, new Vector3(0, 0, 0), Quaternion.identity);
-        myFields.transform.SetParent(mainCanvas.transform, false);
+        GameObject clearPopUp;
+        clearPopUp = Instantiate(popUp, new Vector3(0, 0, 0), Quaternion.identity);
+        clearPopUp.transform.SetParent(mainCanvas.transform, false);
     }
 
     /// <summary>
@@ -325,9 +324,9 @@ public class LotsManager : MonoBehaviour
             string lNum = name.Substring(name.LastIndexOf('-') + 1);
             build.BuildingId = int.Parse(lNum);
 
-            GameObject TheBallGO;
-            TheBallGO = GameObject.Find(name);
-            var inputs = TheBallGO.GetComponentsInChildren<InputField>();
+            GameObject row;
+            row = GameObject.Find(name);
+            var inputs = row.GetComponentsInChildren<InputField>();
             foreach (var i in inputs)
             {
                 if (i.name == "LotNum")

@@ -26,9 +26,9 @@ public class MainMenuManager : MonoBehaviour
     void Start()
     {
         CopyRight.text = "©2014-" + DateTime.Now.Year + " ООО \"Пример Софт\"";
-        GameObject myFields;
-        myFields = Instantiate(preLoader, new Vector3(0, 0, 0), Quaternion.identity);
-        myFields.transform.SetParent(canvas.transform, false);
+        GameObject loader;
+        loader = Instantiate(preLoader, new Vector3(0, 0, 0), Quaternion.identity);
+        loader.transform.SetParent(canvas.transform, false);
 
         new SaveLoadUser().Load();
         new Settings().LoadSettings();
@@ -89,8 +89,8 @@ public class MainMenuManager : MonoBehaviour
                 float latest = float.Parse(www.text, System.Globalization.CultureInfo.InvariantCulture);
                 if (latest > ver)
                 {
-                    GameObject myFields = Instantiate(UpdatePopUp, new Vector3(0, 0, 0), Quaternion.identity);
-                    myFields.transform.SetParent(canvas.transform, false);
+                    GameObject popUp = Instantiate(UpdatePopUp, new Vector3(0, 0, 0), Quaternion.identity);
+                    popUp.transform.SetParent(canvas.transform, false);
                 }
             }
         }

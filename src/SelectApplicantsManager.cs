@@ -189,7 +189,7 @@ public class SelectApplicantsManager : MonoBehaviour
 			}
 		}
 		// Takes the first Button in the panel; the same button is treated as the presence toggle
-		// in DeleteMeClick.
+		// in PresenceClick.
 		Button button = panelInstance.GetComponentInChildren<Button>();
 		AddListener(button, panelInstance.name);
 		StartCoroutine(ScrollDown());
@@ -206,26 +206,26 @@ public class SelectApplicantsManager : MonoBehaviour
 		this.scroll.value = 0;
 	}
 
-	void AddListener(Button b, string lotNumname)
+	void AddListener(Button b, string panelName)
 	{
-		b.onClick.AddListener(() => DeleteMeClick(lotNumname));
+		b.onClick.AddListener(() => PresenceClick(panelName));
 	}
 
 	/// <summary>
-	/// Despite its name, this only flips presence. The button label is the state: "ПРИСУТСТВУЕТ"
-	/// means present, any other text counts as absent.
+	/// Flips the applicant's presence. The button label is the state: "ПРИСУТСТВУЕТ" means present,
+	/// any other text counts as absent.
 	/// </summary>
-	private void DeleteMeClick(string lotNumname)
+	private void PresenceClick(string panelName)
 	{
-		var appId = lotNumname.Substring(lotNumname.LastIndexOf('-') + 1);
-		var toDelete = GameObject.Find(lotNumname);
-		Button toggleBtn = toDelete.GetComponentInChildren<Button>();
+		var appId = panelName.Substring(panelName.LastIndexOf('-') + 1);
+		var panel = GameObject.Find(panelName);
+		Button toggleBtn = panel.GetComponentInChildren<Button>();
 		if (toggleBtn.GetComponentInChildren<Text>().text == "ПРИСУТСТВУЕТ")
 		{
 			toggleBtn.GetComponent<Image>().color = new Color32(157, 33, 33, 255);
 			toggleBtn.GetComponentInChildren<Text>().text = "ОТСУТСТВУЕТ";
 			// Ids are unique only within a type, so the type in the panel name is matched too.
-			var tmp = applicants.Where(z => z.Id == int.Parse(appId) && lotNumname.StartsWith(z.ApplicantType + "-")).SingleOrDefault();
+			var tmp = applicants.Where(z => z.Id == int.Parse(appId) && panelName.StartsWith(z.ApplicantType + "-")).SingleOrDefault();
 			// Removing and re-adding moves the bidder to the end of the list, which changes the
 			// order used to build the request later.
 			applicants.Remove(tmp);
@@ -236,7 +236,7 @@ public class SelectApplicantsManager : MonoBehaviour
 		{
 			toggleBtn.GetComponent<Image>().color = new Color32(21, 143, 8, 255);
 			toggleBtn.GetComponentInChildren<Text>().text = "ПРИСУТСТВУЕТ";
-			var tmp = applicants.Where(z => z.Id == int.Parse(appId) && lotNumname.StartsWith(z.ApplicantType + "-")).SingleOrDefault();
+			var tmp = applicants.Where(z => z.Id == int.Parse(appId) && panelName.StartsWith(z.ApplicantType + "-")).SingleOrDefault();
 			applicants.Remove(tmp);
 			tmp.Attended = true;
 			applicants.Add(tmp);
