@@ -31,10 +31,10 @@ public class AuctionSettings {
         if (settings != null && settings.StepRate != 0) {
             return settings.StepRate;
         } else {
-            UserSettings settings2 = new UserSettings();
-            settings2.StepRate = 1;
-            ds.UpdateUserAuctionSettings(settings2);
-            return settings2.StepRate;
+            UserSettings defaultSettings = new UserSettings();
+            defaultSettings.StepRate = 1;
+            ds.UpdateUserAuctionSettings(defaultSettings);
+            return defaultSettings.StepRate;
         }
     }
 }

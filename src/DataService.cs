@@ -30,10 +30,8 @@ public class DataService
     /// </summary>
     public DataService(string DatabaseName)
     {
-        // Set the db name
-        string dbName = DatabaseName;
         // Get path to persistent data
-        var dbPath = string.Format(@"{0}/{1}", Application.persistentDataPath, dbName);
+        var dbPath = string.Format(@"{0}/{1}", Application.persistentDataPath, DatabaseName);
 
         // If db doesn't exist on persistentDataPath destination
         if (!File.Exists(dbPath))
@@ -47,9 +45,7 @@ public class DataService
         }
 
 
-        var connection = new SQLite4Unity3d.SQLiteConnection(dbPath, SQLite4Unity3d.SQLiteOpenFlags.ReadWrite | SQLite4Unity3d.SQLiteOpenFlags.Create, false);
-
-        _connection = connection;
+        _connection = new SQLite4Unity3d.SQLiteConnection(dbPath, SQLite4Unity3d.SQLiteOpenFlags.ReadWrite | SQLite4Unity3d.SQLiteOpenFlags.Create, false);
 
     }
 
@@ -429,7 +425,7 @@ public class DataService
             building.Description = buildingLot.Description;
             // A lot counts as finished as soon as any step is stored for it: three stored steps
             // give true, none gives false.
-            building.Finished = steps.Count() > 0 ? true : false;
+            building.Finished = steps.Count() > 0;
             building.LotNum = buildingLot.LotNum;
             building.Price = buildingLot.Price;
             building.Space = buildingLot.Space;
@@ -527,7 +523,7 @@ public class DataService
                 building.BuildingId = buildingLot.BuildingId;
                 building.Description = buildingLot.Description;
                 // Same rule as in GetOrganizer: any stored step marks the lot finished.
-                building.Finished = steps.Count() > 0 ? true : false;
+                building.Finished = steps.Count() > 0;
                 building.LotNum = buildingLot.LotNum;
                 building.Price = buildingLot.Price;
                 building.Space = buildingLot.Space;
@@ -615,7 +611,7 @@ public class DataService
 
             // Space is not copied for simulated lots, so it keeps the value a new Building starts
             // with.
-            building.Finished = stepsAI.Count() > 0 ? true : false;
+            building.Finished = stepsAI.Count() > 0;
             building.Description = item.Description;
             building.LotNum = item.LotNum;
             building.Price = item.Price;

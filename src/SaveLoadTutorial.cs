@@ -24,11 +24,10 @@ public class SaveLoadTutorial { //таблицы в БД создаются ав
     }
 
     public bool Load () {
-        bool loadTutotial = true;
         UserTutorial tutorial = ds.GetUserDataTutorial();
         if (tutorial != null) {
             return tutorial.Tutorial;
         }
-        return loadTutotial;
+        return true;
     }
 }

@@ -289,18 +289,16 @@ public class SelectApplicantsManager : MonoBehaviour
 					if (app.Allowed && app.Attended)
 					{
 						infield.text = cnt.ToString();
-						var newApp = app;
 						applicants.Remove(app);
-						newApp.ApplicantNumInLot = cnt;
-						applicants.Add(newApp);
+						app.ApplicantNumInLot = cnt;
+						applicants.Add(app);
 					}
 					else
 					{
 						infield.text = string.Empty;
-						var newApp = app;
 						applicants.Remove(app);
-						newApp.ApplicantNumInLot = 0;
-						applicants.Add(newApp);
+						app.ApplicantNumInLot = 0;
+						applicants.Add(app);
 					}
 				}
 			}
@@ -369,19 +367,17 @@ public class SelectApplicantsManager : MonoBehaviour
 					{
 						if (int.Parse(infield.text) != app.ApplicantNumInLot)
 						{
-							var newApp = app;
 							applicants.Remove(app);
-							newApp.ApplicantNumInLot = int.Parse(infield.text);
-							applicants.Add(newApp);
+							app.ApplicantNumInLot = int.Parse(infield.text);
+							applicants.Add(app);
 							needUpdate = true;
 						}
 					}
 					else
 					{
-						var newApp = app;
 						applicants.Remove(app);
-						newApp.ApplicantNumInLot = 0;
-						applicants.Add(newApp);
+						app.ApplicantNumInLot = 0;
+						applicants.Add(app);
 						needUpdate = true;
 					}
 				}
