@@ -4,8 +4,8 @@
  * row that is overwritten on every save; reads fall back to a new object when the table is empty.
  * Organizer data comes in as a nested tree. CreateDB flattens it into organizer, lot, applicant
  * and step rows linked by OrganizerId and BuildingId, and GetOrganizer and GetOrganizers rebuild
- * the tree from those rows. Simulated lots and bidders live in separate AI tables that are kept in
- * step with in-memory lists, but they share the AuctionStep table with real lots, so step writes
+ * the tree from those rows. Lots and applicants typed offline live in separate AI tables, kept in
+ * step with in-memory lists, but they share the AuctionStep table with online lots, so step writes
  * and ClearAIHistoryDB affect both. The table-creation methods must run before the reads and
  * writes that touch those tables.
  */
@@ -360,7 +360,7 @@ public class DataService
     }
 
     /// <summary>
-    /// Empties the whole AuctionStep table, which holds steps for real lots as well as AI lots.
+    /// Empties the whole AuctionStep table, which holds steps for online lots as well as AI lots.
     /// </summary>
     public void ClearAIHistoryDB()
     {
@@ -559,7 +559,7 @@ public class DataService
 
     #region BuildingAI
     /// <summary>
-    /// Builds the simulated lots from BuildingLotAI rows together with their ApplicantAI rows and
+    /// Builds the offline lots from BuildingLotAI rows together with their ApplicantAI rows and
     /// their steps.
     /// </summary>
     public List<Building> GetBuildingsAI()
@@ -571,7 +571,7 @@ public class DataService
         foreach (BuildingLotAI item in buildingsLotsAI)
         {
             var applicantsAI = GetApplicantsAI(item.BuildingId);
-            // Steps are read from the same AuctionStep table that real lots use, matched only by
+            // Steps are read from the same AuctionStep table that online lots use, matched only by
             // BuildingId.
             var stepsAI = GetAuctionSteps(item.BuildingId);
 
@@ -585,7 +585,7 @@ public class DataService
                 organizer67Applicant.Id = applicantAI.Id;
                 organizer67Applicant.ApplicantNumInLot = applicantAI.ApplicantNumInLot;
                 organizer67Applicant.Name = applicantAI.Name;
-                // Simulated bidders are always marked allowed and attended; their ApplicantType is
+                // Offline applicants are always marked allowed and attended; their ApplicantType is
                 // not set here.
                 organizer67Applicant.Allowed = true;
                 organizer67Applicant.Attended = true;
@@ -609,7 +609,7 @@ public class DataService
             }
 
 
-            // Space is not copied for simulated lots, so it keeps the value a new Building starts
+            // Space is not copied for offline lots, so it keeps the value a new Building starts
             // with.
             building.Finished = stepsAI.Count() > 0;
             building.Description = item.Description;
@@ -624,7 +624,7 @@ public class DataService
     /// <summary>
     /// Makes the BuildingLotAI table match the given list. Lots already stored are updated, new
     /// lots are inserted, and stored lots missing from the list are deleted along with their
-    /// simulated applicants. Example: stored {1, 2, 3} and input {2, 4} give 2 updated, 4 inserted,
+    /// offline applicants. Example: stored {1, 2, 3} and input {2, 4} give 2 updated, 4 inserted,
     /// and 1 and 3 removed.
     /// </summary>
     public void UpdateBuildingsAI(List<Building> buildings)
@@ -678,7 +678,7 @@ public class DataService
     }
 
     /// <summary>
-    /// Same sync as UpdateBuildingsAI, for one lot's simulated applicants, matched by Id: existing
+    /// Same sync as UpdateBuildingsAI, for one lot's offline applicants, matched by Id: existing
     /// applicants are updated, new ones inserted, and missing ones deleted.
     /// </summary>
     public void UpdateApplicantsAI(Building building)
@@ -761,7 +761,7 @@ public class DataService
     private IEnumerable<AuctionStep> GetAuctionSteps(int buildingId)
     {
 
-        // Steps are keyed only by BuildingId, so this returns real-lot and AI-lot steps alike.
+        // Steps are keyed only by BuildingId, so this returns online-lot and AI-lot steps alike.
         return _connection.Query<AuctionStep>("select * from AuctionStep where BuildingId = ?", buildingId);
 
     }
