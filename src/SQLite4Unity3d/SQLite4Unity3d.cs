@@ -8,8 +8,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections;
-#if NETFX_CORE
-#endif
 
 namespace SQLite4Unity3d
 {
