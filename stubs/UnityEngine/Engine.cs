@@ -750,11 +750,6 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name;
-    }
-
     /// <summary>
     /// A load takes effect at the end of the frame: the old scene's objects go and the new one is
     /// built.
@@ -769,11 +764,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int index)
         {
             Engine.pendingScene = index;
-        }
-
-        public static Scene GetActiveScene()
-        {
-            return new Scene { name = Engine.ActiveSceneName };
         }
     }
 }
